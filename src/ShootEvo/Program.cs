@@ -10,7 +10,10 @@ namespace ShootEvo
         static void Main()
         {
             using (Game1 game = new Game1())
+            {
+                game.Components.Add(new PhoneInput(game));  // the phone's touch screen and Back key
                 game.Run();
+            }
         }
     }
 }
