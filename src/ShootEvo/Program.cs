@@ -1,5 +1,3 @@
-using System;
-
 namespace ShootEvo
 {
     static class Program
