@@ -38,17 +38,25 @@ namespace ShootEvo.Tests
             return game;
         }
 
-        static void Frames(Game1 game, int count)
-        {
-            for (int i = 0; i < count; i++) game.RunOneFrame();
-        }
-
         // A gesture as the phone's touch panel hands it on.
         static void Gesture(Game1 game, GestureType type, float dx = 0, float dy = 0)
         {
             object touchState = typeof(GameWindow).GetField("TouchPanelState", Private).GetValue(game.Window);
             Queue<GestureSample> gestures = (Queue<GestureSample>)touchState.GetType().GetField("GestureList", Private).GetValue(touchState);
             gestures.Enqueue(new GestureSample(type, TimeSpan.Zero, new Vector2(240, 760), Vector2.Zero, new Vector2(dx, dy), Vector2.Zero));
+        }
+
+        // A flick, and the three frames that take a (0, -15000) flick into the goal field.
+        static void Shoot(Game1 game, float dx, float dy)
+        {
+            Gesture(game, GestureType.Flick, dx, dy);
+            for (int i = 0; i < 3; i++) game.RunOneFrame();
+        }
+
+        static void Tap(Game1 game)
+        {
+            Gesture(game, GestureType.Tap);
+            game.RunOneFrame();
         }
 
         // What data.txt holds: total shoots, total goals, high score.
@@ -88,8 +96,7 @@ namespace ShootEvo.Tests
         {
             using (Game1 game = Start())
             {
-                Gesture(game, GestureType.Flick, 0, -15000);
-                Frames(game, 3);
+                Shoot(game, 0, -15000);
                 Assert.Equal(Color.Yellow, Drawn(game, 240, 60));
                 Assert.Equal("1 1 1", Saved());
             }
@@ -102,13 +109,10 @@ namespace ShootEvo.Tests
         {
             using (Game1 game = Start())
             {
-                Gesture(game, GestureType.Flick, dx, dy);
-                Frames(game, 3);
+                Shoot(game, dx, dy);
                 Assert.Equal(Color.Red, Drawn(game, 240, 60));
-                Gesture(game, GestureType.Tap);
-                Frames(game, 1);
-                Gesture(game, GestureType.Flick, 0, -15000);
-                Frames(game, 3);
+                Tap(game);
+                Shoot(game, 0, -15000);
                 Assert.Equal("2 1 1", Saved());
             }
         }
@@ -119,8 +123,7 @@ namespace ShootEvo.Tests
             using (Game1 game = Start())
             {
                 typeof(Game1).GetField("MonsterLocation", Private).SetValue(game, new Vector2(190, 430));
-                Gesture(game, GestureType.Flick, 0, -5000);
-                Frames(game, 3);
+                Shoot(game, 0, -5000);
                 Vector2 monster = (Vector2)typeof(Game1).GetField("MonsterLocation", Private).GetValue(game);
                 Assert.Equal(Color.DarkRed, Drawn(game, (int)monster.X + 50, (int)monster.Y + 90));
                 Assert.Equal("1 0 0", Saved());
@@ -135,8 +138,7 @@ namespace ShootEvo.Tests
                 writer.Write("5\n2\n3\n");
             using (Game1 game = Start())
             {
-                Gesture(game, GestureType.Flick, 0, -15000);
-                Frames(game, 3);
+                Shoot(game, 0, -15000);
                 Assert.Equal("6 3 3", Saved());
             }
         }
@@ -146,11 +148,9 @@ namespace ShootEvo.Tests
         {
             using (Game1 game = Start())
             {
-                Gesture(game, GestureType.Flick, 0, -15000);
-                Frames(game, 3);
+                Shoot(game, 0, -15000);
                 Assert.Equal(Color.Yellow, Drawn(game, 240, 60));
-                Gesture(game, GestureType.Tap);
-                Frames(game, 1);
+                Tap(game);
                 Assert.Equal(Color.White, Drawn(game, 240, 60));
             }
         }
