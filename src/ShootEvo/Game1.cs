@@ -214,6 +214,8 @@ namespace ShootEvo
             if (BallLocation.X < - Ball.Width || BallLocation.X > 480 || BallLocation.Y > 800)
             {
                 HitGoal = true;
+                GoalSuccess[CurrentShoot] = false;
+                Calc60secShoot();
                 WaitCounter = 90;
             }
 

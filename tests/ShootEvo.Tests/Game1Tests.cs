@@ -109,8 +109,10 @@ namespace ShootEvo.Tests
         {
             using (Game1 game = Start())
             {
+                ((bool[])typeof(Game1).GetField("GoalSuccess", Private).GetValue(game))[1] = true;  // slot 1 as a goal 200 shots ago left it
                 Shoot(game, dx, dy);
                 Assert.Equal(Color.Red, Drawn(game, 240, 60));
+                Assert.Equal("1 0 0", Saved());
                 Tap(game);
                 Shoot(game, 0, -15000);
                 Assert.Equal("2 1 1", Saved());
