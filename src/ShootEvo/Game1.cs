@@ -156,7 +156,7 @@ namespace ShootEvo
             if (WaitCounter > 0)
             {
                 WaitCounter--;
-                CurrentShootPercent = ((float)TotalGoal / (float)TotalShoot) * 100;
+                CurrentShootPercent = ((float)TotalGoal / TotalShoot) * 100;
                 return;
             }
 
@@ -335,8 +335,7 @@ namespace ShootEvo
                 else
                     spriteBatch.DrawString(TextFont1, "Total Goal   : " + TotalGoal.ToString(), new Vector2(35, 350), Color.Aqua);
 
-                String _Percent = CurrentShootPercent.ToString("0.00");
-                spriteBatch.DrawString(TextFont1, "% of Success : " + _Percent + "%", new Vector2(35, 400), Color.Beige);
+                spriteBatch.DrawString(TextFont1, "% of Success : " + CurrentShootPercent.ToString("0.00") + "%", new Vector2(35, 400), Color.Beige);
 
                 spriteBatch.DrawString(TextFont1, "Goals in latest 1 minute:", new Vector2(5, 550), Color.LightCyan);
                 if(Current60secGoals > 1)
